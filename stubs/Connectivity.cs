@@ -36,16 +36,18 @@ namespace Microsoft.SmartDevice.Connectivity
 
         public void Connect() => Directory.CreateDirectory(folder);
 
-        public bool IsApplicationInstalled(Guid productId) => Directory.Exists(Path.Combine(folder, productId.ToString()));
+        public bool IsApplicationInstalled(Guid productId) => Directory.Exists(ApplicationFolder(productId));
 
-        public RemoteApplication GetApplication(Guid productId) => new RemoteApplication(Path.Combine(folder, productId.ToString()));
+        public RemoteApplication GetApplication(Guid productId) => new RemoteApplication(ApplicationFolder(productId));
+
+        private string ApplicationFolder(Guid productId) => Path.Combine(folder, productId.ToString());
 
         public RemoteApplication InstallApplication(Guid productId, Guid instanceId, string genre, string iconPath, string xapPath)
         {
             if (IsApplicationInstalled(productId))
                 throw new InvalidOperationException("Already installed.");
 
-            string application = Directory.CreateDirectory(Path.Combine(folder, productId.ToString())).FullName;
+            string application = Directory.CreateDirectory(ApplicationFolder(productId)).FullName;
             try
             {
                 File.Copy(xapPath, Path.Combine(application, Path.GetFileName(xapPath)));
