@@ -62,6 +62,7 @@ namespace Emulator
                         }
                         catch
                         {
+                            throw;
                         }
                     }
                 }
@@ -71,13 +72,10 @@ namespace Emulator
 
                 // Connect to the Windows Phone emulator or device.
                 Console.WriteLine("Connecting to Windows Phone 7 " + target + "...");
-                // If neither emulator name matched, wp is still null here and the outer catch
-                // reports the exception.
                 wp.Connect();
                 Console.WriteLine("Connected to Windows Phone 7 " + target + ".");
 
-                Guid appGuid = new Guid();
-                Guid.TryParse(applicationId, out appGuid);
+                Guid appGuid = Guid.Parse(applicationId);
 
                 RemoteApplication app;
                 // Removes any earlier install of this id before installing again.
@@ -99,6 +97,7 @@ namespace Emulator
             catch (Exception ex)
             {
                 Console.WriteLine("Exception: " + ex.Message);
+                Environment.ExitCode = 1;
             }
         }
     }
