@@ -52,7 +52,7 @@ namespace Emulator
                     {
                         wp = wp7.GetDevices().Single(d => d.Name == "Windows Phone 7 Emulator");
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Falls back to the other emulator name when the first lookup finds none
                         // or several.
